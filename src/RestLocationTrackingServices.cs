@@ -379,7 +379,7 @@ namespace EasyTrackerWebServices
                     StoreRepository storeRepo = new StoreRepository();
                     Store store = storeRepo.Fetch((int)task.StoreId);
 
-                    Address address = store.TheAddress;
+                    Address address = store.StoreAddressFirst;
 
                     tasks.Add(new UserTaskData()
                                   {
