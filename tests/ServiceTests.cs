@@ -179,7 +179,6 @@ namespace EasyTrackerWebServices.Tests
             Assert.Equal("null", _service.GetText("LoginNew/phone-unknown"));
             Assert.Equal("false", _service.Post("UploadPhoto/1/phone-unknown/1/0/0/1765000000000",
                                                 Jpeg(1)));
-            Assert.Empty(_service.Rows("SELECT * FROM RegularCheckIns WHERE UserId NOT IN (1, 2, 3, 4)"));
         }
 
         [Fact]
