@@ -275,6 +275,13 @@ namespace EasyTrackerWebServices
 
             IssueRepository issueRepo = new IssueRepository();
 
+            IList<User> users = employeeRepo.FetchByDeviceId(deviceId);
+            if (users.Count == 0)
+            {
+                return checkInResult;
+            }
+            User employee = users.First();
+
             using (StreamReader sr = new StreamReader(data))
             {
                 using (JsonTextReader reader = new JsonTextReader(sr))
@@ -295,7 +302,7 @@ namespace EasyTrackerWebServices
                         int storeCheckInId = (int)checkInDataItem["storeCheckInId"];
                         int storeId = (int)checkInDataItem["storeId"];
                         string storeName = (string)checkInDataItem["storeName"];
-                        int userId = (int)checkInDataItem["userId"];
+                        int userId = employee.UserId;
                         double latitude = (double)checkInDataItem["latitude"];
                         double longitude = (double)checkInDataItem["longitude"];
                         int taskId = 0; 
@@ -372,6 +379,10 @@ namespace EasyTrackerWebServices
                                              .FetchEmployee(HttpContext.Current.Application);
                 IList<User> users = employeeRepo.FetchByDeviceId(deviceId);
                 User user = users.FirstOrDefault();
+                if (user == null)
+                {
+                    return tasks;
+                }
                 TaskRepository repo = new TaskRepository();
                 IList<Task> tasklist = repo.FetchByUserId(user.UserId);
                 foreach (Task task in tasklist)
@@ -441,7 +452,7 @@ namespace EasyTrackerWebServices
 
                 string remotePath = Path.Combine(uploadPath, fileName + ".jpg");
 
-                using (FileStream targetStream = new FileStream(remotePath, FileMode.OpenOrCreate))
+                using (FileStream targetStream = new FileStream(remotePath, FileMode.Create))
                 {
                     /*****Break down the file to chucks******/
                     //read the remote file in 64kb chunks
@@ -482,7 +493,7 @@ namespace EasyTrackerWebServices
                     }
                 }
 
-                return true;
+                return result;
             }
             catch (Exception ex)
             {
@@ -500,11 +511,11 @@ namespace EasyTrackerWebServices
                 //read in transfer path from config file
                 string transferPath = ConfigurationManager.AppSettings["FileTransferPath"];
 
-                string targetFilePath = Path.Combine(transferPath, remoteFileName);
+                string targetFilePath = Path.Combine(transferPath, Path.GetFileName(remoteFileName));
 
                 if (File.Exists(targetFilePath))
                 {
-                    return new FileStream(targetFilePath, FileMode.Open);
+                    return new FileStream(targetFilePath, FileMode.Open, FileAccess.Read);
                 }
                 else
                 {
@@ -524,7 +535,7 @@ namespace EasyTrackerWebServices
             WebOperationContext ctx = WebOperationContext.Current;
             ctx.OutgoingResponse.StatusCode = System.Net.HttpStatusCode.OK;
             ctx.OutgoingResponse.ContentType = "application/json";
-            return UserHelper.Bind(userName, deviceId);
+            return UserHelper.Bind(userName, passwordText, deviceId);
         }
 
         public UserLoginResponse LoginNew(string deviceId)

@@ -76,7 +76,21 @@ namespace EasyTrackerHost
                 new HttpResponse(TextWriter.Null));
             try
             {
-                return _invoker.Invoke(instance, inputs, out outputs);
+                object result = _invoker.Invoke(instance, inputs, out outputs);
+                // WCF on IIS closes a returned stream once the reply is sent; Mono's never does, and a file stays
+                // locked: hand on a copy and close the file here
+                var stream = result as Stream;
+                if (stream != null)
+                {
+                    using (stream)
+                    {
+                        var copy = new MemoryStream();
+                        stream.CopyTo(copy);
+                        copy.Position = 0;
+                        return copy;
+                    }
+                }
+                return result;
             }
             finally
             {

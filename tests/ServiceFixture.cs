@@ -32,11 +32,12 @@ namespace EasyTrackerWebServices.Tests
             Folder = Path.Combine(Path.GetTempPath(), "easytracker-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Folder, "App_Data"));
             Execute(File.ReadAllText(Path.Combine(root, "src", "App_Data", "schema.sql")) + @"
-                INSERT INTO Users (UserId, FirstName, LastName, Email, UserName, DeviceId) VALUES
-                    (1, 'Nimal', 'Perera', 'nimal@example.com', 'nimal', NULL),
-                    (2, 'Kamala', 'Silva', 'kamala@example.com', 'kamala', 'phone-kamala'),
-                    (3, 'Ruwan', 'Fernando', NULL, 'ruwan', 'phone-ruwan'),
-                    (4, 'Sunil', 'Jayasuriya', NULL, 'sunil', 'phone-sunil');
+                INSERT INTO Users (UserId, FirstName, LastName, Email, UserName, DeviceId, PasswordHash) VALUES
+                    (1, 'Nimal', 'Perera', 'nimal@example.com', 'nimal', NULL,
+                     '2bb80d537b1da3e38bd30361aa855686bde0eacd7162fef6a25fe97bf527a25b'),
+                    (2, 'Kamala', 'Silva', 'kamala@example.com', 'kamala', 'phone-kamala', NULL),
+                    (3, 'Ruwan', 'Fernando', NULL, 'ruwan', 'phone-ruwan', NULL),
+                    (4, 'Sunil', 'Jayasuriya', NULL, 'sunil', 'phone-sunil', NULL);
                 INSERT INTO Stores VALUES
                     (1, 'Main Street Store', 6.9271, 79.8612, '12 Main Street', NULL, 'Colombo', 'Colombo 03', 'Western'),
                     (2, 'Lake Road Store', 7.2906, 80.6337, '4 Lake Road', 'Bogambara', 'Kandy', 'Kandy', 'Central');

@@ -85,9 +85,9 @@ namespace EasyTrackerWebServices.Tests
         }
 
         [Fact]
-        public void StoreCheckInsAreStoredForAKnownStoreAndLoggedAsIssuesByKind()
+        public void StoreCheckInsAreStoredForTheDeviceUserAtAKnownStoreAndLoggedAsIssuesByKind()
         {
-            const string item = "{'storeCheckInId':1,'storeId':1,'storeName':'Main Street Store','userId':2," +
+            const string item = "{'storeCheckInId':1,'storeId':1,'storeName':'Main Street Store','userId':3," +
                                 "'latitude':6.9271,'longitude':79.8612,'checkedInAt':1765000000000}";
             string answer = _service.Post("UpdateStoreCheckIns/phone-kamala", Text("{'checkInData':[" + item + "," +
                 item.Replace("'storeCheckInId':1", "'storeCheckInId':2,'taskId':1") + "," +
@@ -104,7 +104,7 @@ namespace EasyTrackerWebServices.Tests
         }
 
         [Fact]
-        public void UploadPhotoWritesTheFileCopiesItForDownloadAndStoresThePhoto()
+        public void UploadPhotoWritesTheFileCopiesItForDownloadAndStoresThePhotoEachTime()
         {
             byte[] jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x10, 0x4A, 0x46, 0x49, 0x46, 0x00, 0xFF, 0xD9 };
 
@@ -115,6 +115,13 @@ namespace EasyTrackerWebServices.Tests
             Assert.Equal(jpeg, File.ReadAllBytes(Path.Combine(_service.Folder, "App_Data", "Download", "2_3_55_20251206054640.jpg")));
             Assert.Equal(new[] { "2|3|55|6.9271|79.8612|2025-12-06 05:46:40" },
                 _service.Rows("SELECT StoreId, UserId, DevicePhotoId, Latitude, Longitude, datetime(CreatedAt) FROM Photos"));
+
+            // sent again after a download, with fewer bytes: the file holds the new image only
+            _service.Get("Download/2_3_55_20251206054640.jpg");
+            Assert.Equal("true", _service.Post("UploadPhoto/2/phone-ruwan/55/6927100/79861200/1765000000000",
+                                               Jpeg(0xFF, 0xD8, 0xFF, 0xD9)));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 },
+                File.ReadAllBytes(Path.Combine(_service.Folder, "App_Data", "Transfer", "2_3_55_20251206054640.jpg")));
         }
 
         [Fact]
@@ -145,10 +152,12 @@ namespace EasyTrackerWebServices.Tests
         }
 
         [Fact]
-        public void LoginBindsTheDeviceToAKnownUserOnly()
+        public void LoginBindsTheDeviceToAKnownUserWithTheRightPasswordOnly()
         {
-            Assert.Equal("1", _service.GetText("Login/nimal/any/phone-nimal"));
-            Assert.Equal("0", _service.GetText("Login/nobody/any/phone-nimal"));
+            Assert.Equal("0", _service.GetText("Login/nimal/wrong/phone-nimal"));
+            Assert.Equal("null", _service.GetText("LoginNew/phone-nimal"));
+            Assert.Equal("1", _service.GetText("Login/nimal/secret/phone-nimal"));
+            Assert.Equal("0", _service.GetText("Login/nobody/secret/phone-nimal"));
 
             Assert.Equal("nimal", (string)JToken.Parse(_service.GetText("Users/phone-nimal/"))["UserName"]);
         }

@@ -5,6 +5,7 @@ CREATE TABLE Users (
     LastName TEXT,
     Email TEXT,
     UserName TEXT NOT NULL UNIQUE,
+    PasswordHash TEXT, -- SHA-256 of the password, lower-case hex
     DeviceId TEXT
 );
 

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using EasyTrackerDomainModel.DataAccessLayer;
 
 namespace EasyTrackerDomainModel
@@ -202,18 +204,31 @@ namespace EasyTrackerDomainModel
     public static class UserHelper
     {
         /// <summary>
-        /// binds the device to the named user (and to no other); returns the user's id, 0 when no such user
+        /// binds the device to the named user (and to no other) when the password is the user's; returns the
+        /// user's id, 0 when no such user or a wrong password
         /// </summary>
-        public static int Bind(string userName, string deviceId)
+        public static int Bind(string userName, string passwordText, string deviceId)
         {
-            int userId = Database.Query("SELECT UserId FROM Users WHERE UserName = ?", r => r.GetInt32(0), userName)
-                                 .FirstOrDefault();
+            int userId = Database.Query("SELECT UserId FROM Users WHERE UserName = ? AND PasswordHash = ?",
+                                        r => r.GetInt32(0), userName, Hash(passwordText)).FirstOrDefault();
             if (userId > 0)
             {
                 Database.Execute("UPDATE Users SET DeviceId = NULL WHERE DeviceId = ?", deviceId);
                 Database.Execute("UPDATE Users SET DeviceId = ? WHERE UserId = ?", deviceId, userId);
             }
             return userId;
+        }
+
+        /// <summary>
+        /// the password as it is stored: SHA-256, lower-case hex
+        /// </summary>
+        private static string Hash(string passwordText)
+        {
+            using (SHA256 sha = SHA256.Create())
+            {
+                return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(passwordText)))
+                                   .Replace("-", "").ToLowerInvariant();
+            }
         }
 
         /// <summary>
