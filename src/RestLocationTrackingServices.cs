@@ -125,7 +125,7 @@ namespace EasyTrackerWebServices
                              StoreName = i.StoreName,
                              Latitude = i.StoreCoordinate.Latitude,
                              Longitude = i.StoreCoordinate.Longitude,
-                             Address = i.StoreAddressFirst.ToString()
+                             Address = i.StoreAddress.ToString()
                          }).ToList();
         }
 
@@ -390,7 +390,7 @@ namespace EasyTrackerWebServices
                     StoreRepository storeRepo = new StoreRepository();
                     Store store = storeRepo.Fetch((int)task.StoreId);
 
-                    Address address = store.StoreAddressFirst;
+                    Address address = store.StoreAddress;
 
                     tasks.Add(new UserTaskData()
                                   {

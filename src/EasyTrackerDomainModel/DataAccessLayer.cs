@@ -168,7 +168,7 @@ namespace EasyTrackerDomainModel.DataAccessLayer.Repository
                     StoreId = r.GetInt32(0),
                     StoreName = r.GetString(1),
                     StoreCoordinate = new Coordinate(r.GetDouble(2), r.GetDouble(3)),
-                    StoreAddressFirst = new Address
+                    StoreAddress = new Address
                         {
                             AddressLine1 = r[4] as string,
                             AddressLine2 = r[5] as string,

@@ -115,7 +115,7 @@ namespace EasyTrackerDomainModel
         public int StoreId { get; set; }
         public string StoreName { get; set; }
         public Coordinate StoreCoordinate { get; set; }
-        public Address StoreAddressFirst { get; set; }
+        public Address StoreAddress { get; set; }
     }
 
     public class Task
