@@ -388,7 +388,7 @@ namespace EasyTrackerWebServices
                 foreach (Task task in tasklist)
                 {
                     StoreRepository storeRepo = new StoreRepository();
-                    Store store = storeRepo.Fetch((int)task.StoreId);
+                    Store store = storeRepo.Fetch(task.StoreId);
 
                     Address address = store.StoreAddress;
 
