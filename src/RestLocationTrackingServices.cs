@@ -459,13 +459,13 @@ namespace EasyTrackerWebServices
                     //note: we need to receive data from the stream in (smaller) pieces by calling stream.Read() multiple times
                     byte[] buffer = new byte[64 * 1024];
 
-                    int bytesread = data.Read(buffer, 0, 64 * 1024);
+                    int bytesread = data.Read(buffer, 0, buffer.Length);
 
                     while (bytesread > 0)
                     {
                         //write the 64kb to the local file
                         targetStream.Write(buffer, 0, bytesread);
-                        bytesread = data.Read(buffer, 0, 64 * 1024);
+                        bytesread = data.Read(buffer, 0, buffer.Length);
                     }
 
                     /*****Send photo taken location in the database******/
